@@ -1,0 +1,1 @@
+<%@ WebService Class="TelteRo.WebServices.Gateway.GPGateway" %>
