@@ -45,6 +45,7 @@ public class GatewayTests : IClassFixture<Host> {
 	private static void Posted(string given) {
 		Assert.Equal(given, Host.Received.Take(new CancellationTokenSource(10000).Token));
 	}
+
 	[Fact]
 	public void RoutesAndPostsTheAnswerToReplyTo() {
 		Assert.Contains(">/?username=alice order 42<", Post("demo", "demo"));
