@@ -81,6 +81,11 @@ namespace TelteRo.WebServices.Gateway{
 					// route to this domain
 					methodResult = RoutingHelper.RouteMessage(username, targetDomain, payload) ;
 				}
+				catch(GPiSecurityException exc)
+				{
+					m_errorMessage = exc.Message;
+					throw;
+				}
 				catch(Exception exc)
 				{
 					m_errorMessage = "GE09: Invalid Target Domain Service";

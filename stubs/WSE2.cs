@@ -27,7 +27,6 @@ namespace Microsoft.Web.Services2 {
 
 		public SoapContext(XmlDocument envelope) {
 			foreach (XmlElement token in envelope.GetElementsByTagName("UsernameToken", WSSE)) {
-				// WSE gives every token an Id
 				string id = token.GetAttribute("Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
 				Security.Tokens.Add(new UsernameToken(token["Username", WSSE].InnerText, id != "" ? id : "SecurityToken-" + Guid.NewGuid()));
 			}

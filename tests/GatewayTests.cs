@@ -24,7 +24,6 @@ public class Host : IDisposable {
 		});
 		m_start.ErrorDataReceived += (sender, e) => Errors += e.Data;
 		m_start.BeginErrorReadLine();
-		// nginx answers 502 until fastcgi-mono-server4 is ready
 		for (int i = 0; i < 300 && !new HttpClient().GetAsync("http://localhost:8080/GPGateway.asmx?wsdl").ContinueWith(t => t.IsCompletedSuccessfully && t.Result.IsSuccessStatusCode).Result; i++)
 			Thread.Sleep(1000);
 	}
@@ -35,7 +34,6 @@ public class Host : IDisposable {
 }
 
 public class GatewayTests : IClassFixture<Host> {
-	// posts ../shared/request.xml with the text replaced
 	private static string Post(string text, string replacement) {
 		StringContent request = new StringContent(File.ReadAllText(AppContext.BaseDirectory + "../../../../../shared/request.xml").Replace(text, replacement), Encoding.UTF8, "text/xml");
 		request.Headers.Add("SOAPAction", "\"http://GPGW.example/GPGateway/ProcessMessage\"");
@@ -54,9 +52,11 @@ public class GatewayTests : IClassFixture<Host> {
 	}
 
 	[Fact]
-	public void AnswersGE09WithoutTokenPostsItToFaultToAndTracesIt() {
-		Assert.Contains("GE09: Invalid Target Domain Service", Post("UsernameToken", "Other"));
+	public void AnswersGE09OrASecurityErrorPostsItToFaultToAndTracesIt() {
+		Assert.Contains("GE09: Invalid Target Domain Service", Post("demo", "other"));
 		Posted("/fault GE09: Invalid Target Domain Service");
+		Assert.Contains("No security credentials were included", Post("UsernameToken", "Other"));
+		Posted("/fault No security credentials were included in call to Gateway");
 		Assert.True(SpinWait.SpinUntil(() => Host.Errors.Contains("No security credentials were included"), 10000));
 	}
 
