@@ -130,8 +130,7 @@ namespace TelteRo.WebServices.Gateway{
 			}
 
 			// look up errors for any security tokens
-			for (System.Collections.IEnumerator enumerator = context.Security.Tokens.GetEnumerator(); enumerator.MoveNext (); ) {
-				SecurityToken st = (SecurityToken) enumerator.Current;
+			foreach (SecurityToken st in context.Security.Tokens) {
 
 				string serr = SecurityHelper.GetError(st.Id);
 
@@ -168,8 +167,7 @@ namespace TelteRo.WebServices.Gateway{
 			SecurityHelper.RemoveError(suniqueid);
 
 			// remove errors for any security tokens
-			for (System.Collections.IEnumerator enumerator = context.Security.Tokens.GetEnumerator(); enumerator.MoveNext (); ) {
-				SecurityToken st = (SecurityToken) enumerator.Current;
+			foreach (SecurityToken st in context.Security.Tokens) {
 				SecurityHelper.RemoveError(st.Id);
 			}
 		}
