@@ -10,11 +10,14 @@ namespace Microsoft.Web.Services2 {
 	public class RequestSoapContext {
 		public static SoapContext Current {
 			get {
-				HttpRequest request = HttpContext.Current.Request;
-				request.InputStream.Position = 0;
-				XmlDocument envelope = new XmlDocument();
-				envelope.Load(request.InputStream);
-				return new SoapContext(envelope);
+				HttpContext http = HttpContext.Current;
+				if (http.Items["SoapContext"] == null) {
+					http.Request.InputStream.Position = 0;
+					XmlDocument envelope = new XmlDocument();
+					envelope.Load(http.Request.InputStream);
+					http.Items["SoapContext"] = new SoapContext(envelope);
+				}
+				return (SoapContext) http.Items["SoapContext"];
 			}
 		}
 	}
